@@ -1,0 +1,54 @@
+namespace UnattendUtils.Components
+{
+    /// <summary>
+    /// Components for Microsoft-Windows-International-Core component.
+    /// </summary>
+    public class InternationalCoreComponent : ComponentBase
+    {
+        /// <summary>
+        /// Gets or sets the SystemLocale value.
+        /// </summary>        
+        public string SystemLocale { get; set; }
+
+        /// <summary>
+        /// Gets or sets the UILanguage value.
+        /// </summary>        
+        public string UILanguage { get; set; }
+
+        /// <summary>
+        /// Gets or sets the UserLocale value.
+        /// </summary>        
+        public string UserLocale { get; set; }
+
+        /// <summary>
+        /// Gets or sets the InputLocale value.
+        /// </summary>        
+        public string InputLocale { get; set; }
+
+        public InternationalCoreComponent()
+        {
+            ComponentType = ComponentType.InternationalCore;
+            ProcessorArchitecture = "amd64";
+            PublicKeyToken = "31bf3856ad364e35";
+            VersionScope = "nonSxS";
+            Language = "neutral";
+        }
+
+        public InternationalCoreComponent GetComponent(ComponentBase component, object node)
+        {
+            var getComponent = node as InternationalCoreComponent;
+            var coreComponent = node as InternationalCoreComponent;
+            if (!(node is InternationalCoreComponent))
+            {
+                return getComponent;
+            }
+            coreComponent.SetComponentBase(component);
+            return getComponent;
+        }
+
+        public override ComponentType GetComponentType()
+        {
+            return ComponentType.InternationalCore;
+        }
+    }
+}
