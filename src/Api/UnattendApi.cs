@@ -72,6 +72,11 @@ namespace UnattendUtils
                     this.FirstLogonCommands(item, ConfigurationPass.OobeSystem);
                 }
 
+                foreach (var item in unattendElement.LogonCommands)
+                {
+                    this.LogonCommands(item, ConfigurationPass.OobeSystem);
+                }
+
                this.InternationalCore(unattendElement, ConfigurationPass.OobeSystem);
 
                 foreach (var item in unattendElement.RunSynchronousCommandList)
