@@ -7,7 +7,7 @@ namespace UnattendUtils
     {
         #region Unattend.xml
 
-        public static string Unattend_Path = Path.Combine(Path.GetPathRoot(System.Environment.SystemDirectory), @"Windows\panther");
+        public static string Unattend_Path = Path.Combine(Path.GetPathRoot(System.Environment.SystemDirectory) ?? string.Empty, @"Windows\panther");
 
         public static string Unattend_FileName = Path.Combine(Unattend_Path, "unattend.xml");
 
