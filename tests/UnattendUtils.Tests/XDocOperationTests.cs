@@ -100,8 +100,9 @@ namespace UnattendUtils.Tests
             Assert.True(operation.Update(RunSyncXPath, false, new RunSynchronous { RunSynchronousCommands = New().ToList() }));
 
             Assert.Equal(2, count);
-            Assert.Equal(new[] { "A", "B", "New" }, Commands().Select(c => (string)c.Element(Ns + "Description")));
-            Assert.Equal("3", (string)Commands()[2].Element(Ns + "Order"));
+            XElement[] commands = Commands();
+            Assert.Equal(new[] { "A", "B", "New" }, commands.Select(c => (string)c.Element(Ns + "Description")));
+            Assert.Equal("3", (string)commands[2].Element(Ns + "Order"));
         }
 
         [Theory]
@@ -128,8 +129,9 @@ namespace UnattendUtils.Tests
             };
 
             Assert.True(inserted);
-            Assert.Equal(expected, string.Join(",", Commands().Select(c => (string)c.Element(Ns + "Description"))));
-            Assert.Equal(new[] { "1", "2", "3", "4" }, Commands().Select(c => (string)c.Element(Ns + "Order")));
+            XElement[] commands = Commands();
+            Assert.Equal(expected, string.Join(",", commands.Select(c => (string)c.Element(Ns + "Description"))));
+            Assert.Equal(new[] { "1", "2", "3", "4" }, commands.Select(c => (string)c.Element(Ns + "Order")));
         }
 
         [Fact]
@@ -170,12 +172,14 @@ namespace UnattendUtils.Tests
             XDocOperation<RunSynchronous> operation = OpenCommands("A");
 
             Assert.Equal("A", (string)operation.Find(RunSyncXPath + "/RunSynchronousCommand/Description"));
-            Assert.Equal("x86", operation.GetComponentBase().ProcessorArchitecture);
-            Assert.Equal("abc", operation.GetComponentBase().PublicKeyToken);
+            ComponentBase component = operation.GetComponentBase();
+            Assert.Equal("x86", component.ProcessorArchitecture);
+            Assert.Equal("abc", component.PublicKeyToken);
 
             operation = Open<RunSynchronous>("<settings pass='auditUser' />");
-            Assert.Equal("amd64", operation.GetComponentBase().ProcessorArchitecture);
-            Assert.Equal("31bf3856ad364e35", operation.GetComponentBase().PublicKeyToken);
+            component = operation.GetComponentBase();
+            Assert.Equal("amd64", component.ProcessorArchitecture);
+            Assert.Equal("31bf3856ad364e35", component.PublicKeyToken);
         }
     }
 }
