@@ -18,6 +18,7 @@ namespace UnattendUtils
         [XmlAttribute("pass")]
         public SettingType Pass { get; set; }
 
+        [XmlElement("component")]
         public ComponentBase[] ComponentBases { get; set; }
     }
 }
