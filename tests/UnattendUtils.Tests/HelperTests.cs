@@ -4,6 +4,9 @@ using UnattendUtils.Components;
 using UnattendUtils.Helper;
 using Xunit;
 
+// One test counts the loaded assemblies, so no other test may load one meanwhile.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace UnattendUtils.Tests
 {
     public class HelperTests
@@ -59,6 +62,21 @@ namespace UnattendUtils.Tests
 
             Assert.Equal(("add", "D", 2u, "p", WillReboot.Always), (back.Action, back.Description, back.Order, back.Path, back.WillReboot));
             Assert.Null(SerializerHelper.Deserialize<RunSynchronous>(null));
+
+            int assemblies = System.AppDomain.CurrentDomain.GetAssemblies().Length;
+            SerializerHelper.Serialize(node, null, Constants.DefaultNS);
+            Assert.Equal(assemblies, System.AppDomain.CurrentDomain.GetAssemblies().Length);
+        }
+
+        [Fact]
+        public void SerializerHelper_DeserializesComponentsDirectlyUnderSettings()
+        {
+            XElement file = XElement.Parse("<unattend xmlns='urn:schemas-microsoft-com:unattend'><settings pass='specialize'>" +
+                "<component name='Microsoft-Windows-Deployment' processorArchitecture='amd64' /></settings></unattend>");
+
+            ComponentBase component = SerializerHelper.Deserialize<UnattendSchema>(file, Constants.DefaultNS).Settings[0].ComponentBases[0];
+
+            Assert.Equal((ComponentType.Deployment, "amd64"), (component.ComponentType, component.ProcessorArchitecture));
         }
 
         [Theory]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -9,6 +10,7 @@ namespace UnattendUtils.Helper
     public class SerializerHelper
     {
         public const string Replace_Component_Node_Name = "ComponentBases";
+        private static readonly ConcurrentDictionary<Tuple<Type, ComponentType, string>, XmlSerializer> serializers = new ConcurrentDictionary<Tuple<Type, ComponentType, string>, XmlSerializer>();
 
         /// <summary>
         /// Serialize the input object to xml element.
@@ -36,7 +38,7 @@ namespace UnattendUtils.Helper
                 attributes.XmlElements.Add(new XmlElementAttribute("component", getComponentType(componentType)));
                 overrides.Add(typeof(Settings), Replace_Component_Node_Name, attributes);
 
-                XmlSerializer serializer = new XmlSerializer(typeof(T), overrides, null, null, defaultNamespace);
+                XmlSerializer serializer = serializers.GetOrAdd(Tuple.Create(typeof(T), componentType, defaultNamespace), key => new XmlSerializer(typeof(T), overrides, null, null, defaultNamespace));
                 serializer.Serialize(stream, input, ns);
                 stream.Position = 0;
                 element = XElement.Load(stream);
