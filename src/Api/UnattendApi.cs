@@ -231,7 +231,7 @@ namespace UnattendUtils
 
                 if (!String.IsNullOrEmpty(defaultValue))
                 {
-                    answerFile.SettingOverrides.Create(name, option).Value = defaultValue;
+                    answerFile.SettingOverrides.Create(name, CreateOptions.Default).Value = defaultValue;
                 }
                 LogWrapper.Logger.Error(ex.ToString());
             }
