@@ -31,6 +31,7 @@ namespace UnattendUtils
                 }
                 else
                 {
+                    image = null;
                     answerFile = cpiInstance.OpenAnswerFile(unattendElement.TemplateUnattendFile);
                 }
                 answerFile.Validate();
