@@ -88,8 +88,9 @@ namespace UnattendUtils.Helper
                         break;
                     }
                 }
-                LogWrapper.Logger.Info("EnumHelper TryParseWithContains, return true!");
-                return true;
+                bool found = !object.Equals(default(TEnum), result);
+                LogWrapper.Logger.Info("EnumHelper TryParseWithContains, return " + found + "!");
+                return found;
             }
             catch (Exception e)
             {
