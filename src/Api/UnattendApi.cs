@@ -85,7 +85,7 @@ namespace UnattendUtils
                     this.RunSyncCommand(item, ConfigurationPass.Specialize);
                 }
 
-                ValidationResult res = answerFile.Validate();
+                answerFile.Validate();
                 answerFile.SaveAs(resultUnattendPath , SensitiveDataOption.Merge);
                 ChangeEncryptFlag(resultUnattendPath);
             }
@@ -112,27 +112,27 @@ namespace UnattendUtils
             {
                 id = id_Microsoft_Windows_Shell_Setup;
             }
-            AnswerFileSettingOverride so1 = answerFile.SettingOverrides.Create(id, "UserAccounts/LocalAccounts/LocalAccount", cfPass, CreateOptions.Default);
-            so1.Action = SettingOverride.ActionType.Add;
+            AnswerFileSettingOverride settingOverride = answerFile.SettingOverrides.Create(id, "UserAccounts/LocalAccounts/LocalAccount", cfPass, CreateOptions.Default);
+            settingOverride.Action = SettingOverride.ActionType.Add;
             if (!string.IsNullOrEmpty(localAccount.Password?.Value))
             {
-                so1.SettingOverrides.Create("Password/Value", CreateOptions.Fail).Value = localAccount.Password?.Value;               
+                settingOverride.SettingOverrides.Create("Password/Value", CreateOptions.Fail).Value = localAccount.Password?.Value;               
                 if (image == null)
                 {
-                    so1.SettingOverrides.Create("Password/PlainText", CreateOptions.Fail).Value = (localAccount.Password?.PlainText).ToString();
+                    settingOverride.SettingOverrides.Create("Password/PlainText", CreateOptions.Fail).Value = (localAccount.Password?.PlainText).ToString();
                 }
             }
             else
             {
-                so1.SettingOverrides.Create("Password/Value", CreateOptions.Fail).Value = String.Empty;
-                so1.SettingOverrides.Create("Password/PlainText", CreateOptions.Fail).Value = "true";
+                settingOverride.SettingOverrides.Create("Password/Value", CreateOptions.Fail).Value = String.Empty;
+                settingOverride.SettingOverrides.Create("Password/PlainText", CreateOptions.Fail).Value = "true";
             }
 
 
-            so1.SettingOverrides.Create("Description", CreateOptions.Fail).Value = localAccount.Description;
-            so1.SettingOverrides.Create("DisplayName", CreateOptions.Fail).Value = localAccount.DisplayName;
-            so1.SettingOverrides.Create("Group", CreateOptions.Fail).Value = localAccount.Group;
-            so1.SettingOverrides.Create("Name", CreateOptions.Fail).Value = localAccount.Name;
+            settingOverride.SettingOverrides.Create("Description", CreateOptions.Fail).Value = localAccount.Description;
+            settingOverride.SettingOverrides.Create("DisplayName", CreateOptions.Fail).Value = localAccount.DisplayName;
+            settingOverride.SettingOverrides.Create("Group", CreateOptions.Fail).Value = localAccount.Group;
+            settingOverride.SettingOverrides.Create("Name", CreateOptions.Fail).Value = localAccount.Name;
         }
 
         private void AutoLogon(UnattendElement unattendElement, ConfigurationPass cfPass , bool shouldAddEmptyPw = false)
@@ -142,7 +142,7 @@ namespace UnattendUtils
             {
                 id = id_Microsoft_Windows_Shell_Setup;
             }
-            AnswerFileSettingOverride so1 = answerFile.SettingOverrides.Create(id, "AutoLogon", cfPass, CreateOptions.Default);
+            AnswerFileSettingOverride settingOverride = answerFile.SettingOverrides.Create(id, "AutoLogon", cfPass, CreateOptions.Default);
 
             AutoLogon autoLogon = unattendElement.AutoLogon_AuditSystem;
             if (String.Equals(cfPass.ToString(), "oobeSystem", StringComparison.InvariantCultureIgnoreCase))
@@ -150,31 +150,31 @@ namespace UnattendUtils
                 autoLogon = unattendElement.AutoLogon_OOBESystem;
             }
 
-            so1.SettingOverrides.Create("Enabled", CreateOptions.Fail).Value = autoLogon.Enabled.ToString().ToLower();
-            so1.SettingOverrides.Create("LogonCount", CreateOptions.Fail).Value = autoLogon.LogonCount.ToString();
-            so1.SettingOverrides.Create("Username", CreateOptions.Fail).Value = autoLogon.Username;
+            settingOverride.SettingOverrides.Create("Enabled", CreateOptions.Fail).Value = autoLogon.Enabled.ToString().ToLower();
+            settingOverride.SettingOverrides.Create("LogonCount", CreateOptions.Fail).Value = autoLogon.LogonCount.ToString();
+            settingOverride.SettingOverrides.Create("Username", CreateOptions.Fail).Value = autoLogon.Username;
             if (!string.IsNullOrEmpty(autoLogon.Password?.Value))
             {
-                so1.SettingOverrides.Create("Password/Value", CreateOptions.Fail).Value = autoLogon.Password?.Value;
+                settingOverride.SettingOverrides.Create("Password/Value", CreateOptions.Fail).Value = autoLogon.Password?.Value;
                 if (image == null)
                 {
-                    so1.SettingOverrides.Create("Password/PlainText", CreateOptions.Fail).Value = (autoLogon.Password?.PlainText).ToString();
+                    settingOverride.SettingOverrides.Create("Password/PlainText", CreateOptions.Fail).Value = (autoLogon.Password?.PlainText).ToString();
                 }
             }
             else
             {
                 if (shouldAddEmptyPw)
                 {
-                    so1.SettingOverrides.Create("Password/Value", CreateOptions.Fail).Value = String.Empty;
-                    so1.SettingOverrides.Create("Password/PlainText", CreateOptions.Fail).Value = "true";
+                    settingOverride.SettingOverrides.Create("Password/Value", CreateOptions.Fail).Value = String.Empty;
+                    settingOverride.SettingOverrides.Create("Password/PlainText", CreateOptions.Fail).Value = "true";
                 }
             }
            
         }
 
-        private void OobeTag(Components.OobeBehavior unattendElement, ConfigurationPass cfPass)
+        private void OobeTag(Components.OobeBehavior oobeBehavior, ConfigurationPass cfPass)
         {
-            if (unattendElement == null)
+            if (oobeBehavior == null)
             {
                 return;
             }
@@ -183,15 +183,15 @@ namespace UnattendUtils
             {
                 id = id_Microsoft_Windows_Shell_Setup;
             }
-            AnswerFileSettingOverride so2 = answerFile.SettingOverrides.Create(id, "OOBE", cfPass, CreateOptions.Default);
-            so2.SettingOverrides.Create("HideEULAPage", CreateOptions.Fail).Value = unattendElement.HideEULAPage.ToString().ToLower();
-            so2.SettingOverrides.Create("HideLocalAccountScreen", CreateOptions.Fail).Value = unattendElement.HideLocalAccountScreen.ToString().ToLower();
-            so2.SettingOverrides.Create("HideOEMRegistrationScreen", CreateOptions.Fail).Value = unattendElement.HideOEMRegistrationScreen.ToString().ToLower();
-            so2.SettingOverrides.Create("HideOnlineAccountScreens", CreateOptions.Fail).Value = unattendElement.HideOnlineAccountScreens.ToString().ToLower();
-            so2.SettingOverrides.Create("HideWirelessSetupInOOBE", CreateOptions.Fail).Value = unattendElement.HideWirelessSetupInOOBE.ToString().ToLower();
-            if (Enum.IsDefined(typeof(ExpressSettings), unattendElement.ProtectYourPC))
+            AnswerFileSettingOverride settingOverride = answerFile.SettingOverrides.Create(id, "OOBE", cfPass, CreateOptions.Default);
+            settingOverride.SettingOverrides.Create("HideEULAPage", CreateOptions.Fail).Value = oobeBehavior.HideEULAPage.ToString().ToLower();
+            settingOverride.SettingOverrides.Create("HideLocalAccountScreen", CreateOptions.Fail).Value = oobeBehavior.HideLocalAccountScreen.ToString().ToLower();
+            settingOverride.SettingOverrides.Create("HideOEMRegistrationScreen", CreateOptions.Fail).Value = oobeBehavior.HideOEMRegistrationScreen.ToString().ToLower();
+            settingOverride.SettingOverrides.Create("HideOnlineAccountScreens", CreateOptions.Fail).Value = oobeBehavior.HideOnlineAccountScreens.ToString().ToLower();
+            settingOverride.SettingOverrides.Create("HideWirelessSetupInOOBE", CreateOptions.Fail).Value = oobeBehavior.HideWirelessSetupInOOBE.ToString().ToLower();
+            if (Enum.IsDefined(typeof(ExpressSettings), oobeBehavior.ProtectYourPC))
             {
-                so2.SettingOverrides.Create("ProtectYourPC", CreateOptions.Fail).Value = unattendElement.ProtectYourPC.ToString().ToLower();                
+                settingOverride.SettingOverrides.Create("ProtectYourPC", CreateOptions.Fail).Value = oobeBehavior.ProtectYourPC.ToString().ToLower();                
             }
         }
 
@@ -202,22 +202,22 @@ namespace UnattendUtils
             {
                 id = id_Microsoft_Windows_International_Core;
             }
-            AnswerFileComponentSetting cs3 = answerFile.ComponentSettings.Create(id, cfPass, CreateOptions.Default);
+            AnswerFileComponentSetting componentSetting = answerFile.ComponentSettings.Create(id, cfPass, CreateOptions.Default);
             LogWrapper.Logger.Info("unattendElement.InputLocale = " + unattendElement.InputLocale);
             LogWrapper.Logger.Info("unattendElement.SystemLocale = " + unattendElement.SystemLocale);
             LogWrapper.Logger.Info("unattendElement.UserLocale = " + unattendElement.UserLocale);
             LogWrapper.Logger.Info("unattendElement.UILanguage = " + unattendElement.UILanguage);
-            ApplyAnswerFileSetting(cs3, "InputLocale", CreateOptions.Fail, unattendElement.InputLocale, LanguageInfo.enUS);            
-            ApplyAnswerFileSetting(cs3, "SystemLocale", CreateOptions.Fail, unattendElement.SystemLocale, LanguageInfo.enUS);
-            ApplyAnswerFileSetting(cs3, "UserLocale", CreateOptions.Fail, unattendElement.UserLocale, LanguageInfo.enUS);
-            ApplyAnswerFileSetting(cs3, "UILanguage", CreateOptions.Fail, unattendElement.UILanguage, LanguageInfo.enUS);
+            ApplyAnswerFileSetting(componentSetting, "InputLocale", CreateOptions.Fail, unattendElement.InputLocale, LanguageInfo.enUS);            
+            ApplyAnswerFileSetting(componentSetting, "SystemLocale", CreateOptions.Fail, unattendElement.SystemLocale, LanguageInfo.enUS);
+            ApplyAnswerFileSetting(componentSetting, "UserLocale", CreateOptions.Fail, unattendElement.UserLocale, LanguageInfo.enUS);
+            ApplyAnswerFileSetting(componentSetting, "UILanguage", CreateOptions.Fail, unattendElement.UILanguage, LanguageInfo.enUS);
         }
 
-        private void ApplyAnswerFileSetting(AnswerFileComponentSetting answerFile, string name, CreateOptions option, string value, string defaultValue = null)
+        private void ApplyAnswerFileSetting(AnswerFileComponentSetting componentSetting, string name, CreateOptions option, string value, string defaultValue = null)
         {
             try
             {
-                answerFile.SettingOverrides.Create(name, option).Value = value;
+                componentSetting.SettingOverrides.Create(name, option).Value = value;
             }
             catch (Exception ex)
             {
@@ -232,7 +232,7 @@ namespace UnattendUtils
 
                 if (!String.IsNullOrEmpty(defaultValue))
                 {
-                    answerFile.SettingOverrides.Create(name, CreateOptions.Default).Value = defaultValue;
+                    componentSetting.SettingOverrides.Create(name, CreateOptions.Default).Value = defaultValue;
                 }
                 LogWrapper.Logger.Error(ex.ToString());
             }
@@ -245,12 +245,12 @@ namespace UnattendUtils
             {
                 id = id_Microsoft_Windows_Deployment;
             }
-            AnswerFileSettingOverride so4 = answerFile.SettingOverrides.Create(id, "RunSynchronous/RunSynchronousCommand", cfPass, CreateOptions.Default);
-            so4.Action = SettingOverride.ActionType.Add;
-            so4.SettingOverrides.Create("Description", CreateOptions.Fail).Value = rsc.Description;
-            so4.SettingOverrides.Create("Order", CreateOptions.Fail).Value = rsc.Order.ToString();
-            so4.SettingOverrides.Create("Path", CreateOptions.Fail).Value = rsc.Path;
-            so4.SettingOverrides.Create("WillReboot", CreateOptions.Fail).Value = rsc.WillReboot.ToString();
+            AnswerFileSettingOverride settingOverride = answerFile.SettingOverrides.Create(id, "RunSynchronous/RunSynchronousCommand", cfPass, CreateOptions.Default);
+            settingOverride.Action = SettingOverride.ActionType.Add;
+            settingOverride.SettingOverrides.Create("Description", CreateOptions.Fail).Value = rsc.Description;
+            settingOverride.SettingOverrides.Create("Order", CreateOptions.Fail).Value = rsc.Order.ToString();
+            settingOverride.SettingOverrides.Create("Path", CreateOptions.Fail).Value = rsc.Path;
+            settingOverride.SettingOverrides.Create("WillReboot", CreateOptions.Fail).Value = rsc.WillReboot.ToString();
         }
 
         private void FirstLogonCommands(SynchronousCommand sc, ConfigurationPass cfPass)
@@ -260,12 +260,12 @@ namespace UnattendUtils
             {
                 id = id_Microsoft_Windows_Shell_Setup;
             }
-            AnswerFileSettingOverride so1 = answerFile.SettingOverrides.Create(id, "FirstLogonCommands/SynchronousCommand", cfPass, CreateOptions.Default);
+            AnswerFileSettingOverride settingOverride = answerFile.SettingOverrides.Create(id, "FirstLogonCommands/SynchronousCommand", cfPass, CreateOptions.Default);
 
-            so1.Action = SettingOverride.ActionType.Add;
-            so1.SettingOverrides.Create("CommandLine", CreateOptions.Fail).Value = sc.CommandLine;
-            so1.SettingOverrides.Create("Description", CreateOptions.Fail).Value = sc.Description;
-            so1.SettingOverrides.Create("Order", CreateOptions.Fail).Value = sc.Order.ToString();
+            settingOverride.Action = SettingOverride.ActionType.Add;
+            settingOverride.SettingOverrides.Create("CommandLine", CreateOptions.Fail).Value = sc.CommandLine;
+            settingOverride.SettingOverrides.Create("Description", CreateOptions.Fail).Value = sc.Description;
+            settingOverride.SettingOverrides.Create("Order", CreateOptions.Fail).Value = sc.Order.ToString();
         }
 
         private void LogonCommands(AsynchronousCommand asc, ConfigurationPass cfPass)
@@ -275,13 +275,13 @@ namespace UnattendUtils
             {
                 id = id_Microsoft_Windows_Shell_Setup;
             }
-            AnswerFileSettingOverride so1 = answerFile.SettingOverrides.Create(id, "LogonCommands/AsynchronousCommand",
+            AnswerFileSettingOverride settingOverride = answerFile.SettingOverrides.Create(id, "LogonCommands/AsynchronousCommand",
                         cfPass, CreateOptions.Default);
 
-            so1.Action = SettingOverride.ActionType.Add;
-            so1.SettingOverrides.Create("CommandLine", CreateOptions.Fail).Value = asc.CommandLine;
-            so1.SettingOverrides.Create("Description", CreateOptions.Fail).Value = asc.Description;
-            so1.SettingOverrides.Create("Order", CreateOptions.Fail).Value = asc.Order.ToString();
+            settingOverride.Action = SettingOverride.ActionType.Add;
+            settingOverride.SettingOverrides.Create("CommandLine", CreateOptions.Fail).Value = asc.CommandLine;
+            settingOverride.SettingOverrides.Create("Description", CreateOptions.Fail).Value = asc.Description;
+            settingOverride.SettingOverrides.Create("Order", CreateOptions.Fail).Value = asc.Order.ToString();
         }
 
         void answerFile_ConfirmOverwriteXml(object sender, MergeXmlEventArgs e)
