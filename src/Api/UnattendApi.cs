@@ -22,7 +22,7 @@ namespace UnattendUtils
                 LogWrapper.Logger.Info("unattendElement.ImageCatalogFile:" + unattendElement.ImageCatalogFile);
                 LogWrapper.Logger.Info("unattendElement.TemplateUnattendFile:" + unattendElement.TemplateUnattendFile);
 
-                RemoveNode(unattendElement.TemplateUnattendFile, "//settings[@pass='oobeSystem']/component[@name='Microsoft-Windows-Shell-Setup']/ProductKey");
+                RemoveNode(unattendElement.TemplateUnattendFile, Constants.XPath_ProductKey);
                 //NOTICE: Must open ImageCatalog before open AnswerFile, otherwise OpenAnswerFile will return null.
                 if (File.Exists(unattendElement.ImageCatalogFile))
                 {
@@ -97,9 +97,9 @@ namespace UnattendUtils
             return true;
         }
 
-        private Identity id_Microsoft_Windows_Shell_Setup = new Identity("Microsoft-Windows-Shell-Setup", "31bf3856ad364e35", Version.Parse("1.0"), "amd64", "neutral", "nonSxS");
-        private Identity id_Microsoft_Windows_International_Core = new Identity("Microsoft-Windows-International-Core", "31bf3856ad364e35", Version.Parse("1.0"), "amd64", "neutral", "nonSxS");
-        private Identity id_Microsoft_Windows_Deployment = new Identity("Microsoft-Windows-Deployment", "31bf3856ad364e35", Version.Parse("1.0"), "amd64", "neutral", "nonSxS");
+        private Identity id_Microsoft_Windows_Shell_Setup = new Identity(Constants.ShellSetupComponetName, Constants.Component_PubKeyToken_Pro_Value, Version.Parse("1.0"), Constants.Component_ProArc_Pro_Value, Constants.Component_Language_Pro_Value, Constants.Component_VerScope_Pro_Value);
+        private Identity id_Microsoft_Windows_International_Core = new Identity(Constants.InternalCoreComponetName, Constants.Component_PubKeyToken_Pro_Value, Version.Parse("1.0"), Constants.Component_ProArc_Pro_Value, Constants.Component_Language_Pro_Value, Constants.Component_VerScope_Pro_Value);
+        private Identity id_Microsoft_Windows_Deployment = new Identity(Constants.DeployerComponetName, Constants.Component_PubKeyToken_Pro_Value, Version.Parse("1.0"), Constants.Component_ProArc_Pro_Value, Constants.Component_Language_Pro_Value, Constants.Component_VerScope_Pro_Value);
         private Cpi cpiInstance = Cpi.Instance;// must use Cpi.Instance instead of Cpi.Create(), otherwise there will be some error.
 
 
@@ -107,7 +107,7 @@ namespace UnattendUtils
         private void LocalAccount(LocalAccount localAccount, ConfigurationPass cfPass)
         {
             // Add local account
-            Identity id = image?.FindComponentIdentity("Microsoft-Windows-Shell-Setup");
+            Identity id = image?.FindComponentIdentity(Constants.ShellSetupComponetName);
             if (id == null)
             {
                 id = id_Microsoft_Windows_Shell_Setup;
@@ -137,7 +137,7 @@ namespace UnattendUtils
 
         private void AutoLogon(UnattendElement unattendElement, ConfigurationPass cfPass , bool shouldAddEmptyPw = false)
         {
-            Identity id = image?.FindComponentIdentity("Microsoft-Windows-Shell-Setup");
+            Identity id = image?.FindComponentIdentity(Constants.ShellSetupComponetName);
             if (id == null)
             {
                 id = id_Microsoft_Windows_Shell_Setup;
@@ -178,7 +178,7 @@ namespace UnattendUtils
             {
                 return;
             }
-            Identity id = image?.FindComponentIdentity("Microsoft-Windows-Shell-Setup");
+            Identity id = image?.FindComponentIdentity(Constants.ShellSetupComponetName);
             if (id == null)
             {
                 id = id_Microsoft_Windows_Shell_Setup;
@@ -197,7 +197,7 @@ namespace UnattendUtils
 
         private void InternationalCore(UnattendElement unattendElement, ConfigurationPass cfPass)
         {
-            Identity id = image?.FindComponentIdentity("Microsoft-Windows-International-Core");
+            Identity id = image?.FindComponentIdentity(Constants.InternalCoreComponetName);
             if (id == null)
             {
                 id = id_Microsoft_Windows_International_Core;
@@ -240,7 +240,7 @@ namespace UnattendUtils
 
         private void RunSyncCommand(Components.RunSynchronousCommand rsc, ConfigurationPass cfPass)
         {
-            Identity id = image?.FindComponentIdentity("Microsoft-Windows-Deployment");
+            Identity id = image?.FindComponentIdentity(Constants.DeployerComponetName);
             if (id == null)
             {
                 id = id_Microsoft_Windows_Deployment;
@@ -255,7 +255,7 @@ namespace UnattendUtils
 
         private void FirstLogonCommands(SynchronousCommand sc, ConfigurationPass cfPass)
         {
-            Identity id = image?.FindComponentIdentity("Microsoft-Windows-Shell-Setup");
+            Identity id = image?.FindComponentIdentity(Constants.ShellSetupComponetName);
             if (id == null)
             {
                 id = id_Microsoft_Windows_Shell_Setup;
@@ -270,7 +270,7 @@ namespace UnattendUtils
 
         private void LogonCommands(AsynchronousCommand asc, ConfigurationPass cfPass)
         {
-            Identity id = image?.FindComponentIdentity("Microsoft-Windows-Shell-Setup");
+            Identity id = image?.FindComponentIdentity(Constants.ShellSetupComponetName);
             if (id == null)
             {
                 id = id_Microsoft_Windows_Shell_Setup;
@@ -299,8 +299,8 @@ namespace UnattendUtils
                 //very important: use "defaultNS" variable to indicate the default namespace "urn:schemas-microsoft-com:unattend" for xpath.
                 //If you do not add default namespace, system will return null by using the plain xpath.
                 var myXmlNamespaceManager = new XmlNamespaceManager(myXml?.CreateNavigator()?.NameTable);
-                myXmlNamespaceManager.AddNamespace("defaultNS", string.IsNullOrEmpty(defaultNameSpace) ? "urn:schemas-microsoft-com:unattend" : defaultNameSpace);
-                myXml?.XPathSelectElement(XPathHelper.ParseToXElement(NodeXpath, "defaultNS"), myXmlNamespaceManager)?.Remove();
+                myXmlNamespaceManager.AddNamespace(XDocBase.DefaultNSPrefix, string.IsNullOrEmpty(defaultNameSpace) ? Constants.DefaultNS : defaultNameSpace);
+                myXml?.XPathSelectElement(XPathHelper.ParseToXElement(NodeXpath, XDocBase.DefaultNSPrefix), myXmlNamespaceManager)?.Remove();
                 myXml?.Save(UnattendFile);
             }
             catch(Exception ex)
