@@ -230,10 +230,10 @@ namespace UnattendUtils
                 LogWrapper.Logger.Info("XDocOperation GetComponentBase, OutType is Unattend of NodeType.");
                 return new ComponentBase()
                 {
-                    ProcessorArchitecture = "amd64",
-                    PublicKeyToken = "31bf3856ad364e35",
-                    VersionScope = "nonSxS",
-                    Language = "neutral",
+                    ProcessorArchitecture = Constants.Component_ProArc_Pro_Value,
+                    PublicKeyToken = Constants.Component_PubKeyToken_Pro_Value,
+                    VersionScope = Constants.Component_VerScope_Pro_Value,
+                    Language = Constants.Component_Language_Pro_Value,
                     ComponentType = this.ComponentType
                 };
             }
@@ -244,26 +244,26 @@ namespace UnattendUtils
             }
             try
             {
-                XElement element = Find("//settings/component");
+                XElement element = Find(Constants.ComponentBaseNodeXPath);
                 if (element == null)
                 {
                     LogWrapper.Logger.Info("XDocOperation GetComponentBase, element is empty, use default value of component!");
                     return new ComponentBase()
                     {
-                        ProcessorArchitecture = "amd64",
-                        PublicKeyToken = "31bf3856ad364e35",
-                        VersionScope = "nonSxS",
-                        Language = "neutral",
+                        ProcessorArchitecture = Constants.Component_ProArc_Pro_Value,
+                        PublicKeyToken = Constants.Component_PubKeyToken_Pro_Value,
+                        VersionScope = Constants.Component_VerScope_Pro_Value,
+                        Language = Constants.Component_Language_Pro_Value,
                         ComponentType = this.ComponentType
                     };
                 }
                 
                 return new ComponentBase()
                 {
-                    ProcessorArchitecture = (string)element.Attribute("processorArchitecture"),
-                    PublicKeyToken = (string)element.Attribute("publicKeyToken"),
-                    VersionScope = (string)element.Attribute("versionScope"),
-                    Language = (string)element.Attribute("language"),
+                    ProcessorArchitecture = (string)element.Attribute(Constants.Component_ProArc_Pro_Name),
+                    PublicKeyToken = (string)element.Attribute(Constants.Component_PubKeyToken_Pro_Name),
+                    VersionScope = (string)element.Attribute(Constants.Component_VerScope_Pro_Name),
+                    Language = (string)element.Attribute(Constants.Component_Language_Pro_Name),
                     ComponentType = this.ComponentType
                 };
             }
@@ -279,15 +279,15 @@ namespace UnattendUtils
 
         protected override void SetDefaultNS()
         {
-            DefaultNS = "urn:schemas-microsoft-com:unattend";
+            DefaultNS = Constants.DefaultNS;
         }
         protected override void SetSerializeNS()
         {
             try
             {
                 SerializeNS = new XmlSerializerNamespaces();
-                SerializeNS.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
-                SerializeNS.Add("wcm", "http://schemas.microsoft.com/WMIConfig/2002/State");
+                SerializeNS.Add(Constants.Prefix_XSI, Constants.Suffix_XSI);
+                SerializeNS.Add(Constants.Prefix_WCM, Constants.Suffix_WCM);
             }
             catch (Exception ex)
             {
@@ -306,8 +306,8 @@ namespace UnattendUtils
 
         protected override string ParseXPath()
         {
-            EnumHelper<SettingType>.GetEnumValue(XPath, "pass", out SettingType);
-            EnumHelper<ComponentType>.GetEnumValue(XPath, "name", out ComponentType, true);
+            EnumHelper<SettingType>.GetEnumValue(XPath, Constants.Settings_Pass_Pro_Name, out SettingType);
+            EnumHelper<ComponentType>.GetEnumValue(XPath, Constants.Component_Name_Pro_Name, out ComponentType, true);
             if (SettingType == SettingType.UnKnown)
             {
                 SettingType = EnumHelper<SettingType>.GetEnumValue(node);
@@ -316,7 +316,7 @@ namespace UnattendUtils
             {
                 ComponentType = EnumHelper<ComponentType>.GetEnumValue(node);
             }
-            return XPathHelper.ParseToXmlXPath(XPath, "/unattend/settings/component", Constants.RootXPaths);
+            return XPathHelper.ParseToXmlXPath(XPath, Constants.EntireXPath, Constants.RootXPaths);
         }
         protected override XElement GetNewNode()
         {
@@ -705,7 +705,7 @@ namespace UnattendUtils
             foreach (var node in nodes)
             {
                 i += 1;
-                if (isExistIndex(node, "Clear Installation Folder") || isExistIndex(node, "Log System Time") || isExistIndex(node, "OOBE"))
+                if (isExistIndex(node, Constants.RunSynCommand_Desc_Value_ClearInstallationFolder) || isExistIndex(node, Constants.RunSynCommand_Desc_Value_LogSystemTime) || isExistIndex(node, Constants.RunSynCommand_Desc_Value_OOBE))
                 {
                     LogWrapper.Logger.Info(string.Format("XDocOperation findLastIndex, index is [{0}].", i));
                     return i;

@@ -28,10 +28,10 @@ namespace UnattendUtils.Components
         public InternationalCoreComponent()
         {
             ComponentType = ComponentType.InternationalCore;
-            ProcessorArchitecture = "amd64";
-            PublicKeyToken = "31bf3856ad364e35";
-            VersionScope = "nonSxS";
-            Language = "neutral";
+            ProcessorArchitecture = Constants.Component_ProArc_Pro_Value;
+            PublicKeyToken = Constants.Component_PubKeyToken_Pro_Value;
+            VersionScope = Constants.Component_VerScope_Pro_Value;
+            Language = Constants.Component_Language_Pro_Value;
         }
 
         public InternationalCoreComponent GetComponent(ComponentBase component, object node)
