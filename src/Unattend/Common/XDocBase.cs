@@ -226,10 +226,9 @@ namespace UnattendUtils
 
             DecorateUpdate();
 
-            var currDoc = Find(XPath);
-            CurrentNode = currDoc;
+            CurrentNode = Find(XPath);
 
-            if( currDoc == null ) {
+            if( CurrentNode == null ) {
                 if( !isLoop ) {
                     LogWrapper.Logger.Warn("XDocBase internalUpdate failed, isLoop is false!");
                     return false;

@@ -36,14 +36,13 @@ namespace UnattendUtils.Components
 
         public InternationalCoreComponent GetComponent(ComponentBase component, object node)
         {
-            var getComponent = node as InternationalCoreComponent;
             var coreComponent = node as InternationalCoreComponent;
             if (!(node is InternationalCoreComponent))
             {
-                return getComponent;
+                return coreComponent;
             }
             coreComponent.SetComponentBase(component);
-            return getComponent;
+            return coreComponent;
         }
 
         public override ComponentType GetComponentType()
