@@ -233,12 +233,12 @@ namespace UnattendUtils.Helper
                 {
                     if (!String.IsNullOrWhiteSpace(xpath))
                     {
-                        var matchs = Regex.Matches(xpath, attribute, RegexOptions.IgnoreCase);
-                        foreach(var match in matchs)
+                        var matches = Regex.Matches(xpath, attribute, RegexOptions.IgnoreCase);
+                        foreach(Match match in matches)
                         {
-                            int index = ((Match)match).Value.IndexOf(SingleQuotation);
+                            int index = match.Value.IndexOf(SingleQuotation);
                             ++index;
-                            propertyValue = ((Match)match).Value.Substring(index, ((Match)match).Value.Substring(index).IndexOf(SingleQuotation));
+                            propertyValue = match.Value.Substring(index, match.Value.Substring(index).IndexOf(SingleQuotation));
                             return true;
                         }
                     }

@@ -72,15 +72,15 @@ namespace UnattendUtils.Helper
             try
             {
                 string text = value.Replace(XPathHelper.Hyphen, string.Empty);
-                foreach (object enumValue in Enum.GetValues(typeof(TEnum)))
+                foreach (TEnum enumValue in Enum.GetValues(typeof(TEnum)))
                 {
                     if (ignoreCase && text.ToLower().Contains(enumValue.ToString().ToLower()))
                     {
-                        result = (TEnum)enumValue;
+                        result = enumValue;
                     }
                     else if (text.Contains(enumValue.ToString()))
                     {
-                        result = (TEnum)enumValue;
+                        result = enumValue;
                     }
 
                     if (!object.Equals(default(TEnum), result))
