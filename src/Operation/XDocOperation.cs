@@ -358,17 +358,17 @@ namespace UnattendUtils
             string currentNodeName = string.Empty;
             if (XPathHelper.GetNodeNameWithoutProperty(XPath, out currentNodeName))
             {
-                var temp = Constants.NodeDicts?.Where(p => p.Value.ToLower().Equals(currentNodeName.ToLower()));
-                if (temp != null && temp.Any())
+                var matchedNodes = Constants.NodeDicts?.Where(p => p.Value.ToLower().Equals(currentNodeName.ToLower()));
+                if (matchedNodes != null && matchedNodes.Any())
                 {
-                    if (temp.Count() == 1)
+                    if (matchedNodes.Count() == 1)
                     {
                         OutType = Constants.NodeDicts.FirstOrDefault(p => string.Compare(p.Value, currentNodeName, true) == 0).Key;
                         return;
                     }
                     else
                     {
-                        foreach (var item in temp)
+                        foreach (var item in matchedNodes)
                         {
                             if (string.Compare(item.Key.ToString(), ComponentType.ToString(), true) == 0)
                             {
@@ -764,10 +764,10 @@ namespace UnattendUtils
                 if (typeof(TSubNode).FullName.Equals(typeof(RunSynchronousCommand).FullName))
                 {
                     int idx = 0;
-                    var temp = subNodes as IEnumerable<RunSynchronousCommand>;
-                    if (temp != null)
+                    var commands = subNodes as IEnumerable<RunSynchronousCommand>;
+                    if (commands != null)
                     {
-                        foreach (var item in temp)
+                        foreach (var item in commands)
                         {
                             item.Order = (uint)(++idx);
                         }

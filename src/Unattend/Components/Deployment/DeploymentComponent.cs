@@ -71,27 +71,27 @@ namespace UnattendUtils.Components
                 return component as DeploymentComponent;
             }
 
-            DeploymentComponent getComponent = null;
+            DeploymentComponent deploymentComponent = null;
             switch (inputType)
             {
                 case NodeType.Deployment:
-                    getComponent = node as DeploymentComponent;
-                    if (getComponent != null)
+                    deploymentComponent = node as DeploymentComponent;
+                    if (deploymentComponent != null)
                     {
-                        getComponent.SetComponentBase(component);
+                        deploymentComponent.SetComponentBase(component);
                     }
                     break;
                 case NodeType.Reseal:
-                    getComponent = GetComponent(component, resealMode, node as Reseal);
+                    deploymentComponent = GetComponent(component, resealMode, node as Reseal);
                     break;
                 case NodeType.RunSynchronous:
-                    getComponent = GetComponent(component, resealMode, node as RunSynchronous);
+                    deploymentComponent = GetComponent(component, resealMode, node as RunSynchronous);
                     break;
                 default:
                     LogWrapper.Logger.Warn("");
                     break;
             }
-            return getComponent;
+            return deploymentComponent;
         }
 
         private DeploymentComponent GetComponent(ComponentBase component, ResealMode resealMode, Reseal reseal)

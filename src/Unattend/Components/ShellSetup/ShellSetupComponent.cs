@@ -34,29 +34,29 @@ namespace UnattendUtils.Components
                 return component as ShellSetupComponent;
             }
 
-            ShellSetupComponent getComponent = null;
+            ShellSetupComponent shellSetupComponent = null;
             switch (inputType)
             {
                 case NodeType.ShellSetup:
-                    getComponent = node as ShellSetupComponent;
-                    if (getComponent != null)
+                    shellSetupComponent = node as ShellSetupComponent;
+                    if (shellSetupComponent != null)
                     {
-                        getComponent.SetComponentBase(component);
+                        shellSetupComponent.SetComponentBase(component);
                     }
                     break;
                 case NodeType.AutoLogon:
-                    getComponent = GetComponent(component, node as AutoLogon);
+                    shellSetupComponent = GetComponent(component, node as AutoLogon);
                     break;
                 case NodeType.OOBE:
-                    getComponent = GetComponent(component, node as OobeBehavior);
+                    shellSetupComponent = GetComponent(component, node as OobeBehavior);
                     break;
                 case NodeType.UserAccounts:
-                    getComponent = GetComponent(component, node as UserAccounts);
+                    shellSetupComponent = GetComponent(component, node as UserAccounts);
                     break;
                 default:
                     break;
             }
-            return getComponent;
+            return shellSetupComponent;
         }
 
         private ShellSetupComponent GetComponent(ComponentBase component, UserAccounts userAccounts)
