@@ -33,12 +33,14 @@ namespace UnattendUtils.Helper
             MemoryStream stream = new MemoryStream();
             try
             {
-                XmlAttributeOverrides overrides = new XmlAttributeOverrides();
-                XmlAttributes attributes = new XmlAttributes();
-                attributes.XmlElements.Add(new XmlElementAttribute("component", getComponentType(componentType)));
-                overrides.Add(typeof(Settings), Replace_Component_Node_Name, attributes);
-
-                XmlSerializer serializer = serializers.GetOrAdd(Tuple.Create(typeof(T), componentType, defaultNamespace), key => new XmlSerializer(typeof(T), overrides, null, null, defaultNamespace));
+                XmlSerializer serializer = serializers.GetOrAdd(Tuple.Create(typeof(T), componentType, defaultNamespace), key =>
+                {
+                    XmlAttributeOverrides overrides = new XmlAttributeOverrides();
+                    XmlAttributes attributes = new XmlAttributes();
+                    attributes.XmlElements.Add(new XmlElementAttribute("component", getComponentType(componentType)));
+                    overrides.Add(typeof(Settings), Replace_Component_Node_Name, attributes);
+                    return new XmlSerializer(typeof(T), overrides, null, null, defaultNamespace);
+                });
                 serializer.Serialize(stream, input, ns);
                 stream.Position = 0;
                 element = XElement.Load(stream);
